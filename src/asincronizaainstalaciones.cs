@@ -304,4 +304,59 @@ namespace GeneXus.Programs {
       private SdtWSAltaReportes AV17WSAltaReportes ;
    }
 
+   public class asincronizaainstalaciones__default : GeneXus.Data.NTier.IDataStoreHelper
+   {
+      public string getSql( int cursor )
+      {
+         switch ( cursor )
+         {
+               case 0 :
+                  return "SELECT T1.EmpresaId, T2.EmpresaRUC, T2.EmpresaRazonSocial, T2.EmpresaDomicilio, T1.InstalacionId, T2.EmpresaCdgDgiSucPrincipal FROM (Instalacion T1 INNER JOIN Empresa T2 ON T2.EmpresaId = T1.EmpresaId) ORDER BY T1.EmpresaId, T1.InstalacionId" ;
+               case 1 :
+                  return "SELECT T1.EmpresaId, T1.ResumenHistoricoSincronizado, T2.EmpresaRUC, T1.ResumenPendienteFecha, T1.ResumenHisoricoSecuencia, T1.ResumenHistoricoEstado, T1.ResumenHistoricoXML FROM (ResumenPendienteHistorico T1 INNER JOIN Empresa T2 ON T2.EmpresaId = T1.EmpresaId) WHERE (T1.ResumenHistoricoSincronizado = 0 OR T1.ResumenHistoricoSincronizado IS NULL) ORDER BY T1.EmpresaId, T1.ResumenPendienteFecha, T1.ResumenHisoricoSecuencia" ;
+               default :
+                  return "UPDATE ResumenPendienteHistorico SET ResumenHistoricoSincronizado=@ResumenHistoricoSincronizado WHERE EmpresaId = @EmpresaId AND ResumenPendienteFecha = @ResumenPendienteFecha AND ResumenHisoricoSecuencia = @ResumenHisoricoSecuencia" ;
+         }
+      }
+
+      public void getResults( int cursor ,
+                              System.Data.IDataRecord rslt ,
+                              Object[] buf )
+      {
+         switch ( cursor )
+         {
+               case 0 :
+                  ((long[]) buf[0])[0] = rslt.GetInt64(0) ;
+                  ((long[]) buf[1])[0] = rslt.GetInt64(1) ;
+                  ((String[]) buf[2])[0] = rslt.GetString(2) ;
+                  ((String[]) buf[3])[0] = rslt.GetString(3) ;
+                  ((String[]) buf[4])[0] = rslt.GetString(4) ;
+                  ((short[]) buf[5])[0] = rslt.GetInt16(5) ;
+                  return;
+               case 1 :
+                  ((long[]) buf[0])[0] = rslt.GetInt64(0) ;
+                  ((bool[]) buf[2])[0] = rslt.IsDBNull(1) ;
+                  ((bool[]) buf[1])[0] = ( rslt.IsDBNull(1) ? false : rslt.GetBoolean(1) ) ;
+                  ((long[]) buf[3])[0] = rslt.GetInt64(2) ;
+                  ((DateTime[]) buf[4])[0] = rslt.GetDateTime(3) ;
+                  ((short[]) buf[5])[0] = rslt.GetInt16(4) ;
+                  ((bool[]) buf[7])[0] = rslt.IsDBNull(5) ;
+                  ((String[]) buf[6])[0] = ( rslt.IsDBNull(5) ? "" : rslt.GetString(5) ) ;
+                  ((String[]) buf[8])[0] = rslt.GetString(6) ;
+                  return;
+         }
+      }
+
+      public void setParameters( int cursor ,
+                                 Microsoft.Data.Sqlite.SqliteParameterCollection stmt ,
+                                 Object[] parms )
+      {
+         // Cursor 2, the update. The date is bound in the form that the column holds.
+         stmt.AddWithValue( "@ResumenHistoricoSincronizado", ( (bool)parms[0] ? DBNull.Value : parms[1] ));
+         stmt.AddWithValue( "@EmpresaId", parms[2]);
+         stmt.AddWithValue( "@ResumenPendienteFecha", ((DateTime)parms[3]).ToString( "yyyy-MM-dd"));
+         stmt.AddWithValue( "@ResumenHisoricoSecuencia", parms[4]);
+      }
+   }
+
 }
