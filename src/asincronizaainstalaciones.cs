@@ -115,10 +115,6 @@ namespace GeneXus.Programs {
             A175EmpresaDomicilio = P008R2_A175EmpresaDomicilio[0];
             A391InstalacionId = P008R2_A391InstalacionId[0];
             A223EmpresaCdgDgiSucPrincipal = P008R2_A223EmpresaCdgDgiSucPrincipal[0];
-            A169EmpresaRUC = P008R2_A169EmpresaRUC[0];
-            A170EmpresaRazonSocial = P008R2_A170EmpresaRazonSocial[0];
-            A175EmpresaDomicilio = P008R2_A175EmpresaDomicilio[0];
-            A223EmpresaCdgDgiSucPrincipal = P008R2_A223EmpresaCdgDgiSucPrincipal[0];
             // A fresh client per company, so variables added for one company are not carried into
             // the next request. The server's reply is not inspected, so a failed registration does
             // not stop the loop.
@@ -156,7 +152,6 @@ namespace GeneXus.Programs {
             A217ResumenHistoricoEstado = P008R3_A217ResumenHistoricoEstado[0];
             n217ResumenHistoricoEstado = P008R3_n217ResumenHistoricoEstado[0];
             A216ResumenHistoricoXML = P008R3_A216ResumenHistoricoXML[0];
-            A169EmpresaRUC = P008R3_A169EmpresaRUC[0];
             if ( StringUtil.StrCmp(AV16FormaEjecutar, "POST") == 0 )
             {
                AV8HttpClient = new GxHttpClient( context);
