@@ -124,13 +124,13 @@ namespace GeneXus.Programs {
             AV8HttpClient.BaseURL = "appinstalaciones";
             // RUT is formatted as a 12-digit field and trimmed. For example, 210000000012 stays
             // "210000000012", and 5 becomes "5".
-            AV8HttpClient.AddVariable("RUT", StringUtil.Trim( StringUtil.Str( (decimal)(A169EmpresaRUC), 12, 0)));
+            AV8HttpClient.AddVariable("RUT", StringUtil.Trim( StringUtil.Str( A169EmpresaRUC, 12, 0)));
             AV8HttpClient.AddVariable("EMPRESARAZONSOCIAL", StringUtil.Trim( A170EmpresaRazonSocial));
             AV8HttpClient.AddVariable("EMPRESADIRECCION", StringUtil.Trim( A175EmpresaDomicilio));
             AV8HttpClient.AddVariable("INSTALACIONID", StringUtil.Trim( A391InstalacionId));
             // The branch code is formatted in 4 characters, then trimmed. For example, 3 becomes
             // "3".
-            AV8HttpClient.AddVariable("EMPRESASUCURSALDGI", StringUtil.Trim( StringUtil.Str( (decimal)(A223EmpresaCdgDgiSucPrincipal), 4, 0)));
+            AV8HttpClient.AddVariable("EMPRESASUCURSALDGI", StringUtil.Trim( StringUtil.Str( A223EmpresaCdgDgiSucPrincipal, 4, 0)));
             AV8HttpClient.Execute("POST", "aWPAltaInstalacion.aspx");
             pr_default.readNext(0);
          }
@@ -158,9 +158,9 @@ namespace GeneXus.Programs {
                AV8HttpClient.Host = "sync-server.example";
                AV8HttpClient.Port = 80;
                AV8HttpClient.BaseURL = "appinstalaciones";
-               AV8HttpClient.AddVariable("RUT", StringUtil.Trim( StringUtil.Str( (decimal)(A169EmpresaRUC), 12, 0)));
+               AV8HttpClient.AddVariable("RUT", StringUtil.Trim( StringUtil.Str( A169EmpresaRUC, 12, 0)));
                AV8HttpClient.AddVariable("REPORTEFECHA", context.localUtil.DToC( A212ResumenPendienteFecha, 2, "/"));
-               AV8HttpClient.AddVariable("REPORTESECUENCIA", StringUtil.Str( (decimal)(A215ResumenHisoricoSecuencia), 4, 0));
+               AV8HttpClient.AddVariable("REPORTESECUENCIA", StringUtil.Str( A215ResumenHisoricoSecuencia, 4, 0));
                AV8HttpClient.AddVariable("REPORTEXML", "Prueba fijo");
                AV8HttpClient.AddVariable("REPORTEESTADO", StringUtil.Trim( A217ResumenHistoricoEstado));
                AV8HttpClient.Execute("POST", "aWPAltaReportes.aspx");
@@ -170,7 +170,7 @@ namespace GeneXus.Programs {
                // The service takes a date-time, so the report date is passed with its time reset
                // to midnight.
                GXt_dtime1 = DateTimeUtil.ResetTime( A212ResumenPendienteFecha ) ;
-               AV17WSAltaReportes.execute(A169EmpresaRUC, GXt_dtime1, (long)(A215ResumenHisoricoSecuencia), A216ResumenHistoricoXML, A217ResumenHistoricoEstado, ref  AV18Error, ref  AV19ErrorDesc );
+               AV17WSAltaReportes.execute(A169EmpresaRUC, GXt_dtime1, A215ResumenHisoricoSecuencia, A216ResumenHistoricoXML, A217ResumenHistoricoEstado, ref  AV18Error, ref  AV19ErrorDesc );
                // Only a zero error code marks the report as synchronized. On a non-zero code the
                // flag keeps its loaded value, and the row stays pending for a later run.
                // AV19ErrorDesc is not used.
