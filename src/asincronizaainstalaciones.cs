@@ -169,8 +169,7 @@ namespace GeneXus.Programs {
             {
                // The service takes a date-time, so the report date is passed with its time reset
                // to midnight.
-               GXt_dtime1 = DateTimeUtil.ResetTime( A212ResumenPendienteFecha ) ;
-               AV17WSAltaReportes.execute(A169EmpresaRUC, GXt_dtime1, A215ResumenHisoricoSecuencia, A216ResumenHistoricoXML, A217ResumenHistoricoEstado, ref  AV18Error, ref  AV19ErrorDesc );
+               AV17WSAltaReportes.execute(A169EmpresaRUC, DateTimeUtil.ResetTime( A212ResumenPendienteFecha ), A215ResumenHisoricoSecuencia, A216ResumenHistoricoXML, A217ResumenHistoricoEstado, ref  AV18Error, ref  AV19ErrorDesc );
                // Only a zero error code marks the report as synchronized. On a non-zero code the
                // flag keeps its loaded value, and the row stays pending for a later run.
                // AV19ErrorDesc is not used.
@@ -216,7 +215,6 @@ namespace GeneXus.Programs {
 
       public override void initialize( )
       {
-         scmdbuf = "";
          P008R2_A1EmpresaId = new long[1] ;
          P008R2_A169EmpresaRUC = new long[1] ;
          P008R2_A170EmpresaRazonSocial = new string[] {""} ;
@@ -241,7 +239,6 @@ namespace GeneXus.Programs {
          A217ResumenHistoricoEstado = "";
          A216ResumenHistoricoXML = "";
          AV17WSAltaReportes = new SdtWSAltaReportes(context);
-         GXt_dtime1 = DateTime.MinValue;
          AV19ErrorDesc = "";
          // The order of the arrays must match the cursor indexes used above: 0 for companies, 1
          // for reports, and 2 for the update, which has no output buffers.
@@ -265,11 +262,9 @@ namespace GeneXus.Programs {
       private short AV18Error ;
       private long A1EmpresaId ;
       private long A169EmpresaRUC ;
-      private String scmdbuf ;
       private String AV16FormaEjecutar ;
       private String A217ResumenHistoricoEstado ;
       private String AV19ErrorDesc ;
-      private DateTime GXt_dtime1 ;
       private DateTime A212ResumenPendienteFecha ;
       private bool A492ResumenHistoricoSincronizado ;
       private bool n492ResumenHistoricoSincronizado ;
